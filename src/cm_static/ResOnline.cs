@@ -1,0 +1,12 @@
+using webServices;
+
+namespace ResOnLine
+{
+    public class ResOnline
+    {
+        public void GetStatic()
+        {
+            webService.getStatic();
+        }
+    }
+}

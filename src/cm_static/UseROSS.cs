@@ -1,0 +1,12 @@
+using webServices;
+
+namespace UseROSS
+{
+    public class UseROSS
+    {
+        public void getStatic()
+        {
+            webService.getStatic();
+        }
+    }
+}
