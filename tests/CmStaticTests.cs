@@ -48,10 +48,10 @@ public class CmStaticTests : IDisposable
         return Process.Start(info);
     }
 
-    static string Run(string folder, string arguments)
+    string Run(string arguments)
     {
-        Start("mono", bin + "cm-static.exe path=" + folder + " " + arguments).WaitForExit();
-        return File.ReadAllText(folder + "/cm-static.txt");
+        Start("mono", bin + "cm-static.exe path=" + site + " " + arguments).WaitForExit();
+        return File.ReadAllText(site + "/cm-static.txt");
     }
 
     [Theory]
@@ -60,7 +60,7 @@ public class CmStaticTests : IDisposable
     [InlineData(3, "UPDATE247")]
     public void LogsTheChosenSectionsRoomsAndRates(int cm, string source)
     {
-        string log = Run(site, "cm=" + cm);
+        string log = Run("cm=" + cm);
         Assert.Contains(source + " 0 room r" + (cm - 1) + " Room " + (cm - 1), log);
         Assert.Contains(source + " 0 rate b" + (cm - 1) + " Rate " + (cm - 1), log);
     }
@@ -68,7 +68,7 @@ public class CmStaticTests : IDisposable
     [Fact]
     public void RefusedLoginIsLoggedWithoutRooms()
     {
-        string log = Run(site, "cm=4");
+        string log = Run("cm=4");
         Assert.Contains("USEROSS -1 cm-static:USEROSS error : The remote server returned an error: (401)", log);
         Assert.DoesNotContain(" room ", log);
     }
@@ -77,14 +77,14 @@ public class CmStaticTests : IDisposable
     public void FolderWithoutIniIsLogged()
     {
         File.Delete(site + "/cm.ini");
-        Assert.Contains("cm.ini does not exist", Run(site, ""));
+        Assert.Contains("cm.ini does not exist", Run(""));
     }
 
     [Fact]
     public void Run46HandsTheRunToTheNamedCopy()
     {
         File.Copy(bin + "cm-static.exe", bin + "satin-cm-static.exe");
-        string log = Run(site, "cm=2");
+        string log = Run("cm=2");
         Assert.Contains("satin-cm-static.exe path=" + site + " cm=2", log);
         Assert.Contains("room r1", log);
     }
@@ -94,7 +94,7 @@ public class CmStaticTests : IDisposable
     {
         Directory.CreateDirectory(bin + "External");
         File.WriteAllText(bin + "External/satin-site-id.txt", "site name = Test Site\n");
-        string log = Run(site, "-provoke");
+        string log = Run("-provoke");
         lock (served)
             Assert.Contains("provoke site=Test Site program=cm-static", served.ToString());
         Assert.DoesNotContain("Error connecting", log);
