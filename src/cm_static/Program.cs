@@ -94,7 +94,7 @@ namespace cm_static
                 }
                 else
                 {
-                    if (parts[0] == "path")
+                    if (parts[0].ToLower() == "path")
                     {
                         path = parts[1];
                     }

@@ -17,7 +17,7 @@ namespace provoke
             Hashtable sitedata = new Hashtable();
             string site_name;
             if (getSiteData(sitedata))
-                site_name = (string)sitedata["site name"];
+                site_name = (string)sitedata["site name"] ?? "Unknown";
             else
                 site_name = "Unknown";
 
@@ -41,9 +41,15 @@ namespace provoke
             Stream responseStream = myHttpWebResponse.GetResponseStream(); //grab stream of response
             StreamReader myStreamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8")); //place the stream in a StreamReader
             string result = "";
-            result = myStreamReader.ReadToEnd(); //read the result of the web response
-            myStreamReader.Close();
-            responseStream.Close();
+            try
+            {
+                result = myStreamReader.ReadToEnd(); //read the result of the web response
+            }
+            finally
+            {
+                myStreamReader.Close();
+                responseStream.Close();
+            }
 
             return 0;
         }
@@ -66,6 +72,7 @@ namespace provoke
             }
             catch
             {
+                if (sr != null) sr.Close();
                 return false;
             }
             if (sitedata.Count == 0)
