@@ -111,10 +111,10 @@ namespace cm_static
             webService.init("cm-static.txt", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(), configFile);
             webService.process = "cm-static";
 
-            Version v3 = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+            Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
             g.WriteLog(" ");
-            g.WriteLog("v" + v3.ToString() + " cm-static.exe");
+            g.WriteLog("v" + version.ToString() + " cm-static.exe");
             g.WriteLog("v" + g.getVersion() + " WebServices.dll");
             g.WriteLog(System.Environment.CommandLine);
 
