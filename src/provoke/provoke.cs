@@ -40,10 +40,9 @@ namespace provoke
             }
             Stream responseStream = myHttpWebResponse.GetResponseStream(); //grab stream of response
             StreamReader myStreamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8")); //place the stream in a StreamReader
-            string result = "";
             try
             {
-                result = myStreamReader.ReadToEnd(); //read the result of the web response
+                myStreamReader.ReadToEnd(); //read the result of the web response
             }
             finally
             {
